@@ -88,8 +88,8 @@ namespace wsprlinux
 
             if (points != null)
             {
-                qthloc q1 = new qthloc();
-                qthloc.LatLong ll1 = q1.LocatorToLatLong(mapref.maplinecenter);
+                MaidenheadLocator q1 = new MaidenheadLocator();
+                MaidenheadLocator.LatLong ll1 = q1.LocatorToLatLong(mapref.maplinecenter);
                 Point posref = info.LLToXY(ll1.Long, ll1.Lat, mapref.center_long, mapref.center_lat, mapref.zoom);  // Center
 
                 int starsize = 4;

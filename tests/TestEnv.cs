@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
+using standins;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace wsprlinux.Tests
+{
+    /// <summary>
+    /// Each test gets its own data folder and web folder; the web stand-in is the proxy.
+    /// </summary>
+    public class TestEnv : IDisposable
+    {
+        protected string webroot;
+        static HttpProxy proxy;
+        static string proxyroot = Path.Combine(Path.GetTempPath(), "wsprtest-web-" + Guid.NewGuid().ToString("N"));
+
+        public TestEnv()
+        {
+            info.datapath = Path.Combine(Path.GetTempPath(), "wsprtest-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(info.datapath);
+            if (proxy == null)
+            {
+                proxy = new HttpProxy(proxyroot, 0);
+                WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", proxy.Port);
+            }
+            if (Directory.Exists(proxyroot))
+                Directory.Delete(proxyroot, true);
+            webroot = proxyroot;
+            info.RunThread = true;
+            info.use_mysql = false;
+            info.callsign = "XX1AB";
+            info.friendcallsign = info.friendcallsign1 = "YY2CD";
+            info.friendcallsign2 = info.friendcallsign3 = "";
+            info.spotband = "ALL";
+            info.diffonly = false;
+        }
+
+        // puts a file where the web stand-in serves http://HOST/PATH
+        protected void serve(string hostpath, byte[] content)
+        {
+            string file = Path.Combine(webroot, hostpath);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, content);
+        }
+
+        // an instance without its constructor, so its thread does not start
+        protected static T bare<T>()
+        {
+            return (T)FormatterServices.GetUninitializedObject(typeof(T));
+        }
+
+        protected static object call(object o, string method, params object[] args)
+        {
+            return o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
+        }
+
+        public void Dispose()
+        {
+            info.RunThread = true;
+            try
+            {
+                Directory.Delete(info.datapath, true);
+            }
+            catch { }
+        }
+    }
+}
