@@ -685,6 +685,9 @@ namespace wsprlinux
                     }
                 }
             }
+            // the last pending pair has no following key to write it
+            if (leftLine.Length > 0 || rightLine.Length > 0)
+                list.Add(this.makeFullLine(d, leftLine, rightLine, snrl, snrr));
 
             return list;
         }

@@ -46,7 +46,7 @@ namespace wsprlinux.Tests
             DateTime past = now.AddMonths(-13);
             serve(name(now), archive(now.Year, now.Month, 30000));
             serve(name(past), archive(past.Year, past.Month, 30000));
-            download_spots ds = bare<download_spots>();
+            download_spots ds = idle<download_spots>();
 
             // this month: own and friend's spots, no ARCHIVE mark
             Assert.True((bool)call(ds, "ReadArchive", now.Year, now.Month));
@@ -68,7 +68,7 @@ namespace wsprlinux.Tests
         public void ArchivesMissingOrUnderTheSizeLimitAreRejected()
         {
             DateTime now = DateTime.UtcNow;
-            download_spots ds = bare<download_spots>();
+            download_spots ds = idle<download_spots>();
             Assert.False((bool)call(ds, "ReadArchive", now.Year, now.Month));
 
             serve(name(now), archive(now.Year, now.Month, 100));

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Reflection;
-using System.Runtime.Serialization;
 using standins;
 using Xunit;
 
@@ -48,10 +47,14 @@ namespace wsprlinux.Tests
             File.WriteAllBytes(file, content);
         }
 
-        // an instance without its constructor, so its thread does not start
-        protected static T bare<T>()
+        // an instance whose thread has ended at once, as after the window's exit
+        protected static T idle<T>()
         {
-            return (T)FormatterServices.GetUninitializedObject(typeof(T));
+            info.RunThread = false;
+            object o = Activator.CreateInstance(typeof(T), true);
+            call(o, "Stop");
+            info.RunThread = true;
+            return (T)o;
         }
 
         protected static object call(object o, string method, params object[] args)

@@ -1,0 +1,45 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace wsprlinux.Tests
+{
+    public class QrzTests : TestEnv
+    {
+        [Fact]
+        public void StationPictureIsFetchedCachedAndShown()
+        {
+            MemoryStream jpg = new MemoryStream();
+            using (Bitmap b = new Bitmap(120, 80))
+                b.Save(jpg, ImageFormat.Jpeg);
+            serve("pics.example/zz3ef.jpg", jpg.ToArray());
+            serve("www.qrz.com/db/ZZ3EF", Encoding.ASCII.GetBytes("<html><head>\n<meta property=\"og:image\" content=\"http://pics.example/zz3ef.jpg\" />\n</head></html>\n"));
+            info.showdata = true;
+            QrzLookup qrz = new QrzLookup();
+            try
+            {
+                qrz.showCall("zz3ef");
+                for (int i = 0; i < 100 && !qrz.newpic && !qrz.nopic; i++)
+                    Thread.Sleep(100);
+                Assert.True(qrz.newpic);
+                Assert.True(File.Exists(info.myFilePath("pic/ZZ3EF.jpg")));
+                Assert.Equal(120, qrz.getPic().Width);
+                Assert.False(qrz.newpic);
+
+                // a call without a page ends with no picture
+                qrz.showCall("QQ5IJ");
+                for (int i = 0; i < 100 && !qrz.nopic; i++)
+                    Thread.Sleep(100);
+                Assert.True(qrz.nopic);
+            }
+            finally
+            {
+                info.RunThread = false;
+                qrz.Stop();
+            }
+        }
+    }
+}
