@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Windows.Forms;
 
 namespace wsprlinux
@@ -29,17 +31,33 @@ namespace wsprlinux
         private Button btn_loadrank;
         private myStatusStrip statusStrip1;
         private ToolStripStatusLabel sl_diag, sl_db, sl_2way;
+        private Timer timer_wf;
+        private TextBox tb_locator;
+        private DoubleBufferedPanel pn_map;
+        private ComboBox cb_mapmode;
+        private CheckBox chk_multicolor, chk_sendpic;
+        private Button btn_zoomin, btn_zoomout, btn_getfriendwf, btn_clearrx, btn_cleartx;
+        private PictureBox pb_wf, pb_friendwf;
+        private Label lbl_slot;
+        private CheckBox[] chk_rx = new CheckBox[17], chk_tx = new CheckBox[17];
 
         kmBindingList<string> rxlines = new kmBindingList<string>();
         kmBindingList<string> txlines = new kmBindingList<string>();
         // the ranking bands in the order of ranking.DiffRank
         string[] ranktracks = { "2200/630", "160", "80", "60", "40", "30", "20", "17", "15", "12", "10", "6", "4", "2", "70", "23", "ALL" };
         int slot = 0;   // 0 until now, 1 span
+        map mymap = new map();
+        soundcard sc = new soundcard();
+        int wfseconds = 0;
+        int slotminute = DateTime.UtcNow.Minute;    // the minute the last slot started at; the first waits for an even minute
+        bool slottx = false;    // the last slot was a TX slot
+        DateTime pttoff = DateTime.MaxValue;
 
         doqueries dq;
         download_spots ds;
         ranking rk;
         QrzLookup qrz;
+        send_waterfall sw;
 
         public mainwindow()
         {
@@ -61,6 +79,14 @@ namespace wsprlinux
             cb_ranktrack.SelectedIndex = info.ranktrack;
             lb_rx.DataSource = rxlines;
             lb_tx.DataSource = txlines;
+            tb_locator.Text = info.mylocator;
+            setMapCenter();
+            cb_mapmode.SelectedIndex = 0;
+            showBands();
+            info.large_wfbm = new Bitmap(1000, 500);
+            using (Graphics g = Graphics.FromImage(info.large_wfbm))
+                g.Clear(Color.Black);
+            pb_wf.Image = info.large_wfbm;
         }
 
         private void mainwindow_Load(object sender, EventArgs e)
@@ -72,17 +98,25 @@ namespace wsprlinux
             ds = new download_spots();
             rk = new ranking();
             qrz = new QrzLookup();
+            sw = new send_waterfall();
+            if (info.pttmode == 0)
+                PttControl.Open();
             timer1.Enabled = true;
+            timer_wf.Enabled = true;
         }
 
         private void mainwindow_FormClosing(object sender, FormClosingEventArgs e)
         {
             timer1.Enabled = false;
+            timer_wf.Enabled = false;
+            PttControl.setPTT(false);
+            PttControl.Close();
             info.RunThread = false;
             dq.Stop();
             ds.Stop();
             rk.Stop();
             qrz.Stop();
+            sw.Stop();
             info.writeConfig();
         }
 
@@ -114,6 +148,154 @@ namespace wsprlinux
                 sl_diag.Text = info.diagqueue.Get();
             sl_db.Text = "DB: " + info.datum(info.db_firsttime) + " - " + info.datum(info.db_lasttime);
             sl_2way.Text = "2-way: " + info.my2wayanz + " / " + info.ur2wayanz;
+            if (info.spotsqthloc_ready)
+            {
+                info.spotsqthloc_ready = false;
+                pn_map.Invalidate();
+            }
+            DateTime now = DateTime.UtcNow;
+            if (now.Minute % 2 == 0 && now.Minute != slotminute)
+            {
+                slotminute = now.Minute;
+                startSlot();
+            }
+            if (now >= pttoff)
+            {
+                pttoff = DateTime.MaxValue;
+                PttControl.setPTT(false);
+            }
+        }
+
+        // a 2-minute slot: TX when a TX band is chosen and the last slot was RX or no RX band is chosen
+        private void startSlot()
+        {
+            if (hopinfo.doTX() && (!slottx || !hopinfo.doRX()))
+            {
+                slottx = true;
+                lbl_slot.Text = "TX " + hopinfo.bandname[hopinfo.getNextBand(true)];
+                PttControl.setPTT(true);
+                pttoff = DateTime.UtcNow.AddSeconds(110);
+            }
+            else if (hopinfo.doRX())
+            {
+                slottx = false;
+                lbl_slot.Text = "RX " + hopinfo.bandname[hopinfo.getNextBand(false)];
+            }
+            else
+            {
+                slottx = false;
+                lbl_slot.Text = "no band";
+            }
+            showBands();
+        }
+
+        // once a second a new spectrum line on top of the waterfall; saved for the upload every secondWFinterval s
+        private void timer_wf_Tick(object sender, EventArgs e)
+        {
+            Bitmap old = info.large_wfbm;
+            Bitmap wf = new Bitmap(old.Width, old.Height);
+            using (Graphics g = Graphics.FromImage(wf))
+                g.DrawImageUnscaled(old, 0, 1);
+            byte[] levels = sc.getSpectrumLine(wf.Width);
+            for (int x = 0; x < wf.Width; x++)
+                wf.SetPixel(x, 0, Color.FromArgb(levels[x], levels[x], 255 - levels[x]));
+            info.large_wfbm = wf;
+            pb_wf.Image = wf;
+            old.Dispose();
+            if (++wfseconds >= info.secondWFinterval)
+            {
+                wfseconds = 0;
+                wf.Save(info.myFilePath("/tmp/waterfall.sav"), ImageFormat.Png);
+                info.tempbitmap = true;
+            }
+            if (info.fpicavail)
+            {
+                info.fpicavail = false;
+                pb_friendwf.Image = new Bitmap(new MemoryStream(File.ReadAllBytes(info.myFilePath("/tmp/friend.pic"))));
+            }
+        }
+
+        private void pb_wf_Click(object sender, EventArgs e)
+        {
+            if (info.largeWFisopen)
+                return;
+            info.largeWFisopen = true;
+            new bigspectrum().Show();
+        }
+
+        private void chk_sendpic_CheckedChanged(object sender, EventArgs e)
+        {
+            info.sendPic = chk_sendpic.Checked;
+        }
+
+        private void btn_getfriendwf_Click(object sender, EventArgs e)
+        {
+            info.getbitmap = true;
+        }
+
+        private void setMapCenter()
+        {
+            MaidenheadLocator.LatLong ll = new MaidenheadLocator().LocatorToLatLong(info.mylocator);
+            mymap.center_long = ll.Long;
+            mymap.center_lat = ll.Lat;
+            mymap.maplinecenter = info.mylocator;
+            pn_map.Invalidate();
+        }
+
+        private void tb_locator_Leave(object sender, EventArgs e)
+        {
+            info.mylocator = tb_locator.Text.Trim().ToUpper();
+            setMapCenter();
+        }
+
+        private void pn_map_Paint(object sender, PaintEventArgs e)
+        {
+            grid g = new grid(pn_map.Width, pn_map.Height);
+            g.DrawGrid(e.Graphics, mymap);
+            if (cb_mapmode.SelectedIndex == 1)
+                g.DrawFields(e.Graphics, mymap);
+            else if (cb_mapmode.SelectedIndex == 2)
+                g.DrawSquares(e.Graphics, mymap);
+            else
+                g.DrawStations(e.Graphics, mymap);
+        }
+
+        private void map_Changed(object sender, EventArgs e)
+        {
+            if (sender == btn_zoomin && mymap.zoom < 10)
+                mymap.zoom++;
+            if (sender == btn_zoomout && mymap.zoom > 1)
+                mymap.zoom--;
+            info.multicolor = chk_multicolor.Checked;
+            pn_map.Invalidate();
+        }
+
+        private void showBands()
+        {
+            for (int k = 0; k < 17; k++)
+            {
+                chk_rx[k].Checked = hopinfo.rx[k];
+                chk_tx[k].Checked = hopinfo.tx[k];
+            }
+        }
+
+        private void band_CheckedChanged(object sender, EventArgs e)
+        {
+            CheckBox c = (CheckBox)sender;
+            hopinfo.setclrBand((int)c.Tag, c.Checked, c.Text == "RX");
+        }
+
+        private void nextband_Click(object sender, EventArgs e)
+        {
+            Button b = (Button)sender;
+            hopinfo.setNextActiveBand((int)b.Tag, b.Text == "next RX" ? 0 : 1);
+            showBands();
+        }
+
+        private void clearband_Click(object sender, EventArgs e)
+        {
+            hopinfo.clearLine(sender == btn_clearrx ? 0 : 1);
+            showBands();
         }
 
         // the figures, lists and side-by-side lines of the viewed slot
@@ -345,6 +527,10 @@ namespace wsprlinux
             this.rb_span = place(new RadioButton { Text = "span" }, this, 430, 38, 70, 22);
             this.rb_span.CheckedChanged += new EventHandler(this.view_Changed);
             this.lbl_counting = label(this, "", 510, 38, 120);
+            label(this, "Locator", 640, 38, 60);
+            this.tb_locator = place(new TextBox(), this, 700, 38, 90, 22);
+            this.tb_locator.Leave += new EventHandler(this.tb_locator_Leave);
+            this.lbl_slot = label(this, "", 800, 38, 120);
             // 
             // figures and station picture
             // 
@@ -359,7 +545,10 @@ namespace wsprlinux
             TabPage tp_locs = new TabPage("Locators");
             TabPage tp_hist = new TabPage("History");
             TabPage tp_rank = new TabPage("Ranking");
-            this.tabs.TabPages.AddRange(new TabPage[] { tp_spots, tp_calls, tp_locs, tp_hist, tp_rank });
+            TabPage tp_map = new TabPage("Map");
+            TabPage tp_wf = new TabPage("Waterfall");
+            TabPage tp_bands = new TabPage("Bands");
+            this.tabs.TabPages.AddRange(new TabPage[] { tp_spots, tp_calls, tp_locs, tp_hist, tp_rank, tp_map, tp_wf, tp_bands });
             this.lb_rx = list(tp_spots, "RX", 4, 4, 830, 320);
             this.lb_tx = list(tp_spots, "TX", 4, 328, 830, 340);
             this.lb_myRXcalls = list(tp_calls, "my RX calls", 4, 4, 200, 660);
@@ -385,6 +574,51 @@ namespace wsprlinux
             this.btn_loadrank.Click += new EventHandler(this.btn_loadrank_Click);
             this.tb_rank = place(new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Font = new Font(FontFamily.GenericMonospace, 9) }, tp_rank, 4, 34, 330, 630);
             this.lb_ranklist = place(new ListBox { Font = new Font(FontFamily.GenericMonospace, 9), IntegralHeight = false }, tp_rank, 340, 34, 494, 630);
+            // 
+            // map
+            // 
+            this.cb_mapmode = place(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, tp_map, 4, 4, 100, 22);
+            this.cb_mapmode.Items.AddRange(new object[] { "stations", "fields", "squares" });
+            this.btn_zoomin = place(new Button { Text = "zoom +" }, tp_map, 110, 3, 70, 24);
+            this.btn_zoomout = place(new Button { Text = "zoom -" }, tp_map, 185, 3, 70, 24);
+            this.chk_multicolor = place(new CheckBox { Text = "multicolor" }, tp_map, 265, 4, 100, 22);
+            this.cb_mapmode.SelectedIndexChanged += new EventHandler(this.map_Changed);
+            this.btn_zoomin.Click += new EventHandler(this.map_Changed);
+            this.btn_zoomout.Click += new EventHandler(this.map_Changed);
+            this.chk_multicolor.CheckedChanged += new EventHandler(this.map_Changed);
+            this.pn_map = place(new DoubleBufferedPanel { BackColor = Color.FromArgb(0, 0, 64) }, tp_map, 4, 32, 830, 632);
+            this.pn_map.Paint += new PaintEventHandler(this.pn_map_Paint);
+            // 
+            // waterfall
+            // 
+            this.timer_wf = new Timer(this.components);
+            this.timer_wf.Interval = 1000;
+            this.timer_wf.Tick += new EventHandler(this.timer_wf_Tick);
+            label(tp_wf, "own waterfall (click: large)", 4, 4, 500);
+            this.pb_wf = place(new PictureBox { SizeMode = PictureBoxSizeMode.StretchImage }, tp_wf, 4, 28, 500, 250);
+            this.pb_wf.Click += new EventHandler(this.pb_wf_Click);
+            this.chk_sendpic = place(new CheckBox { Text = "send waterfall" }, tp_wf, 4, 290, 130, 22);
+            this.chk_sendpic.CheckedChanged += new EventHandler(this.chk_sendpic_CheckedChanged);
+            this.btn_getfriendwf = place(new Button { Text = "get friend's waterfall" }, tp_wf, 140, 289, 170, 24);
+            this.btn_getfriendwf.Click += new EventHandler(this.btn_getfriendwf_Click);
+            this.pb_friendwf = place(new PictureBox { SizeMode = PictureBoxSizeMode.StretchImage }, tp_wf, 4, 320, 500, 250);
+            // 
+            // bands
+            // 
+            this.btn_clearrx = place(new Button { Text = "clear RX" }, tp_bands, 60, 3, 80, 24);
+            this.btn_cleartx = place(new Button { Text = "clear TX" }, tp_bands, 145, 3, 80, 24);
+            this.btn_clearrx.Click += new EventHandler(this.clearband_Click);
+            this.btn_cleartx.Click += new EventHandler(this.clearband_Click);
+            for (int k = 0; k < 17; k++)
+            {
+                label(tp_bands, hopinfo.bandname[k], 8, 34 + k * 28, 50);
+                this.chk_rx[k] = place(new CheckBox { Text = "RX", Tag = k }, tp_bands, 60, 34 + k * 28, 50, 22);
+                this.chk_tx[k] = place(new CheckBox { Text = "TX", Tag = k }, tp_bands, 115, 34 + k * 28, 50, 22);
+                this.chk_rx[k].CheckedChanged += new EventHandler(this.band_CheckedChanged);
+                this.chk_tx[k].CheckedChanged += new EventHandler(this.band_CheckedChanged);
+                place(new Button { Text = "next RX", Tag = k }, tp_bands, 170, 33 + k * 28, 80, 24).Click += new EventHandler(this.nextband_Click);
+                place(new Button { Text = "next TX", Tag = k }, tp_bands, 255, 33 + k * 28, 80, 24).Click += new EventHandler(this.nextband_Click);
+            }
             // 
             // statusStrip1
             // 

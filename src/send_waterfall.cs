@@ -8,7 +8,7 @@ using System.Net;
 namespace wsprlinux
 {
     /// <summary>
-    /// Uploads the own waterfall image and fetches the friend's from a fixed TCP server, polling
+    /// Uploads the own waterfall image and fetches the friend's from a TCP server, polling
     /// every 100 ms on its own thread.
     /// </summary>
     class send_waterfall
@@ -34,8 +34,8 @@ namespace wsprlinux
         {
             // Port number
             int portno = 9090;
-            // Connect address
-            string addres = "203.0.113.10";
+            // Connect address, a setting
+            string addres = info.wfserver_ipaddress;
 
             DateTime oldswftime = DateTime.UtcNow;
 

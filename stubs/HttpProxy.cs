@@ -45,7 +45,7 @@ namespace standins
                 catch
                 {
                 }
-                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                 ns.Write(head, 0, head.Length);
                 ns.Write(body, 0, body.Length);
             }

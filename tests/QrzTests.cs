@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
-using System.Threading;
 using Xunit;
 
 namespace wsprlinux.Tests
@@ -22,8 +21,7 @@ namespace wsprlinux.Tests
             try
             {
                 qrz.showCall("zz3ef");
-                for (int i = 0; i < 100 && !qrz.newpic && !qrz.nopic; i++)
-                    Thread.Sleep(100);
+                waitFor(() => qrz.newpic || qrz.nopic);
                 Assert.True(qrz.newpic);
                 Assert.True(File.Exists(info.myFilePath("pic/ZZ3EF.jpg")));
                 Assert.Equal(120, qrz.getPic().Width);
@@ -31,8 +29,7 @@ namespace wsprlinux.Tests
 
                 // a call without a page ends with no picture
                 qrz.showCall("QQ5IJ");
-                for (int i = 0; i < 100 && !qrz.nopic; i++)
-                    Thread.Sleep(100);
+                waitFor(() => qrz.nopic);
                 Assert.True(qrz.nopic);
             }
             finally

@@ -57,6 +57,16 @@ namespace wsprlinux.Tests
             return (T)o;
         }
 
+        // waits up to 15 s, the window's messages handled meanwhile
+        protected static void waitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 150 && !done(); i++)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
         protected static object call(object o, string method, params object[] args)
         {
             return o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -11,15 +10,6 @@ namespace wsprlinux.Tests
         static T control<T>(Form f, string name)
         {
             return (T)f.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
-        }
-
-        static void waitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 150 && !done(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(100);
-            }
         }
 
         [Fact]
