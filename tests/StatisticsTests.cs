@@ -12,7 +12,7 @@ namespace wsprlinux.Tests
         }
 
         // XX1AB and YY2CD both hear ZZ3EF at t1, XX1AB hears QQ5IJ, YY2CD hears WW4GH, ZZ3EF hears XX1AB
-        public static void writeSpots(DateTime now)
+        internal static void writeSpots(DateTime now)
         {
             long t1 = unix(now.AddMinutes(-30)), t2 = unix(now.AddMinutes(-20)), t3 = unix(now.AddMinutes(-10));
             List<CallListEntry> l = new List<CallListEntry>();

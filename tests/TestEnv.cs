@@ -14,7 +14,6 @@ namespace wsprlinux.Tests
     /// </summary>
     public class TestEnv : IDisposable
     {
-        protected string webroot;
         static HttpProxy proxy;
         static string proxyroot = Path.Combine(Path.GetTempPath(), "wsprtest-web-" + Guid.NewGuid().ToString("N"));
 
@@ -29,7 +28,6 @@ namespace wsprlinux.Tests
             }
             if (Directory.Exists(proxyroot))
                 Directory.Delete(proxyroot, true);
-            webroot = proxyroot;
             info.RunThread = true;
             info.use_mysql = false;
             info.callsign = "XX1AB";
@@ -42,7 +40,7 @@ namespace wsprlinux.Tests
         // puts a file where the web stand-in serves http://HOST/PATH
         protected void serve(string hostpath, byte[] content)
         {
-            string file = Path.Combine(webroot, hostpath);
+            string file = Path.Combine(proxyroot, hostpath);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllBytes(file, content);
         }
