@@ -403,6 +403,7 @@ namespace wsprlinux
             info.diag("SPOTDOWNLOAD", "Finished, " + n.ToString() + " spots");
             // Set even after errors so the ranking reloads with whatever was inserted.
             info.loadrank = true;
+            info.updatehist = true;
 
             return !fileerr;
         }

@@ -56,6 +56,7 @@ namespace wsprlinux.Tests
             Assert.Equal("YY2CD", dt.Rows[1][0].ToString());
             Assert.Equal(0, SpotStore.ReadDataTable("select * from ARCHIVE").Rows.Count);
             Assert.False(File.Exists(info.myFilePath("spots.zip")));
+            Assert.True(info.updatehist);
 
             // a past month through the second source: own spots only, marked as done
             Assert.True((bool)call(ds, "ReadArchive", past.Year, past.Month));

@@ -35,6 +35,7 @@ namespace wsprlinux.Tests
             info.friendcallsign2 = info.friendcallsign3 = "";
             info.spotband = "ALL";
             info.diffonly = false;
+            info.updatehist = false;
         }
 
         // puts a file where the web stand-in serves http://HOST/PATH
