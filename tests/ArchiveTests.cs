@@ -13,7 +13,7 @@ namespace wsprlinux.Tests
         // codes keep it from shrinking under the size limit
         static byte[] archive(int year, int month, int padding)
         {
-            long t = (long)(new DateTime(year, month, 2, 12, 0, 0) - new DateTime(1970, 1, 1)).TotalSeconds;
+            long t = unix(new DateTime(year, month, 2, 12, 0, 0));
             Random rnd = new Random(1);
             byte[] code = new byte[40];
             StringBuilder sb = new StringBuilder();

@@ -33,7 +33,7 @@ namespace wsprlinux.Tests
         public void TwoWaySpotsOfBothStationsAreCompared()
         {
             DateTime now = DateTime.UtcNow;
-            long t = (long)(now.AddSeconds(-60) - new DateTime(1970, 1, 1)).TotalSeconds;
+            long t = unix(now.AddSeconds(-60));
             List<CallListEntry> l = new List<CallListEntry>();
             // XX1AB: two-way with ZZ3EF and, portable both ways, WW4GH; one-way with QQ5IJ. YY2CD: two-way with ZZ3EF.
             foreach (string s in new string[] {

@@ -6,11 +6,6 @@ namespace wsprlinux.Tests
 {
     public class StatisticsTests : TestEnv
     {
-        static long unix(DateTime t)
-        {
-            return (long)(t - new DateTime(1970, 1, 1)).TotalSeconds;
-        }
-
         // XX1AB and YY2CD both hear ZZ3EF at t1, XX1AB hears QQ5IJ, YY2CD hears WW4GH, ZZ3EF hears XX1AB
         internal static void writeSpots(DateTime now)
         {

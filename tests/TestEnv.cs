@@ -38,6 +38,12 @@ namespace wsprlinux.Tests
             info.updatehist = false;
         }
 
+        // seconds since 1970, as the archive lines give the time
+        protected static long unix(DateTime t)
+        {
+            return (long)(t - new DateTime(1970, 1, 1)).TotalSeconds;
+        }
+
         // puts a file where the web stand-in serves http://HOST/PATH
         protected void serve(string hostpath, byte[] content)
         {
