@@ -26,8 +26,8 @@ namespace wsprlinux
             public double Long;
             public override string ToString()
             {
-                return Long.ToString("#.###") + (Long >= 0 ? "N" : "S") + " " +
-                       Lat.ToString("#.###") + (Lat >= 0 ? "E" : "W");
+                return Lat.ToString("#.###") + (Lat >= 0 ? "N" : "S") + " " +
+                       Long.ToString("#.###") + (Long >= 0 ? "E" : "W");
             }
             //------------------
             public int CompareTo(object to)

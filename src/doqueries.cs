@@ -213,9 +213,9 @@ namespace wsprlinux
         private void calc_lastyear() 
         {
             DateTime n = DateTime.UtcNow;
-            // The start is the same moment one year earlier, so the window is the last twelve
-            // months up to now.
-            DateTime from = new DateTime(n.Year - 1, n.Month, n.Day, n.Hour, n.Minute, n.Second);
+            // The start is the same moment one year earlier (28 February for 29 February), so the
+            // window is the last twelve months up to now.
+            DateTime from = n.AddYears(-1);
             DateTime to = n;
             this.calc_myspots(3, from, to);
             info.spotlast12month_ready = true;

@@ -152,11 +152,6 @@ namespace wsprlinux
             return Encoding.ASCII.GetBytes(s);
         }
 
-        public static string ByteArrayToString(byte[] b)
-        {
-            return Encoding.ASCII.GetString(b);
-        }
-
         public static string ByteArrayToString(byte[] b, int start, int len)
         {
             return Encoding.ASCII.GetString(b, start, len);

@@ -49,8 +49,8 @@ namespace wsprlinux
             int i = 1;
             while (info.RunThread)
             {
-                // Each pass sleeps about 100 ms, so i counts tenths of a second. Every branch that
-                // does work resets i to 1, which restarts both intervals.
+                // Each pass sleeps about 100 ms, so i counts tenths of a second. The hourly download
+                // and a manual reload reset i to 1, which restarts both intervals.
                 Thread.Sleep(100);
                 if (i % (3600 * 10) == 0) // each 3600000 ms
                 {
@@ -62,7 +62,6 @@ namespace wsprlinux
                 {
                     DiffRank();
                     info.loadrank = false;
-                    i = 1;
                 }
                 // A manual reload downloads all pages and then recomputes the comparison.
                 if (info.loadrank)

@@ -1096,12 +1096,10 @@ namespace wsprlinux
                 {
                     Stream st = webresp.GetResponseStream();
                     byte[] buf = new byte[5000];
-                    while (st.Read(buf, 0, buf.Length) > 0)
+                    int len;
+                    while ((len = st.Read(buf, 0, buf.Length)) > 0)
                     {
-                        // The whole 5000-byte buffer is converted on each read, whatever the real
-                        // count was. Bytes left over from an earlier read can then end up in the
-                        // text.
-                        incstr += info.ByteArrayToString(buf);
+                        incstr += info.ByteArrayToString(buf, 0, len);
                         Thread.Sleep(10);
                     }
                 }

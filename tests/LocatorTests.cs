@@ -12,6 +12,7 @@ namespace wsprlinux.Tests
             MaidenheadLocator.LatLong ll = ml.LocatorToLatLong("jo31km");
             Assert.Equal(6.875, ll.Long, 3);
             Assert.Equal(51.521, ll.Lat, 3);
+            Assert.Equal("51.521N 6.875E", ll.ToString());
             Assert.Equal("JO31KM", ml.LatLongToLocator(ll));
             Assert.Equal("JO31KM55", ml.LatLongToLocator(ml.LocatorToLatLong("JO31KM55"), 1));
             Assert.Equal("JO31KM55AX", ml.LatLongToLocator(ml.LocatorToLatLong("JO31KM55AX"), 2));

@@ -15,7 +15,8 @@ namespace wsprlinux.Tests
             using (Bitmap b = new Bitmap(120, 80))
                 b.Save(jpg, ImageFormat.Jpeg);
             serve("pics.example/zz3ef.jpg", jpg.ToArray());
-            serve("www.qrz.com/db/ZZ3EF", Encoding.ASCII.GetBytes("<html><head>\n<meta property=\"og:image\" content=\"http://pics.example/zz3ef.jpg\" />\n</head></html>\n"));
+            // the page's first read ends before the 5000-byte buffer is full, inside the tag
+            serve("www.qrz.com/db/ZZ3EF", Encoding.ASCII.GetBytes("<html><head>\n" + new string(' ', 3980) + "<meta property=\"og:image\" content=\"http://pics.example/zz3ef.jpg\" />\n</head></html>\n"));
             info.showdata = true;
             QrzLookup qrz = new QrzLookup();
             try
