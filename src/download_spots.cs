@@ -248,12 +248,12 @@ namespace wsprlinux
         bool downloadFile(int year, int month, string source)
         {
             string address = "http://wsprnet.org/archive/wsprspots-" + year.ToString() + "-" + month.ToString("00") + ".csv.zip";
-            // For "H" the address is swapped only when both year and month differ from now;
-            // otherwise the "W" address is kept.
+            // For "H" the mirror's address is taken for every month but the current one, which
+            // only the "W" address has.
             if (source == "H")
             {
                 // check if this is a recent month
-                if (year != System.DateTime.UtcNow.Year && month != System.DateTime.UtcNow.Month)
+                if (year != System.DateTime.UtcNow.Year || month != System.DateTime.UtcNow.Month)
                 {
                     address = "http://www.spotmirror.example/files/wspr/wsprspots-" + year.ToString() + "-" + month.ToString("00") + ".csv.zip";
                 }

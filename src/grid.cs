@@ -59,8 +59,8 @@ namespace wsprlinux
 
             // Locator Names
             int posich = 65;
-            // Rows start at -80, so the second letter begins at 'B' for the name of the row
-            // starting at -80.
+            // A name is drawn below its line, inside the row that ends there, so the line at -80
+            // names row 'A' (-90 to -80).
             for (int breit = -80; breit < 90; breit += 10)
             {
                 int poslich = 65;
@@ -70,7 +70,9 @@ namespace wsprlinux
                     if (pos.X > -(xsize / 2) && pos.X < xsize / 2 && pos.Y > -(ysize / 2) && pos.Y < ysize / 2)
                     {
                         string locname = ((char)poslich).ToString() + ((char)posich).ToString();
-                        pg.DrawString(locname, new Font("Arial", 8 + mapref.zoom * 3), new SolidBrush(Color.FromArgb(100, Color.White)), xsize / 2 + pos.X, ysize / 2 + pos.Y);
+                        using (Font f = new Font("Arial", 8 + mapref.zoom * 3))
+                        using (SolidBrush b = new SolidBrush(Color.FromArgb(100, Color.White)))
+                            pg.DrawString(locname, f, b, xsize / 2 + pos.X, ysize / 2 + pos.Y);
                     }
                     // Counters advance whether a cell is drawn or not, so letters stay tied to
                     // position.
@@ -101,14 +103,17 @@ namespace wsprlinux
                     Point pos = info.LLToXY(longitude, latitude, mapref.center_long, mapref.center_lat, mapref.zoom);
 
                     // verbindungslinie
-                    pg.DrawLine(new Pen(new SolidBrush(Color.Red)), xsize / 2 + pos.X, ysize / 2 + pos.Y, xsize / 2 + posref.X, ysize / 2 + posref.Y);
+                    using (Pen p = new Pen(Color.Red))
+                        pg.DrawLine(p, xsize / 2 + pos.X, ysize / 2 + pos.Y, xsize / 2 + posref.X, ysize / 2 + posref.Y);
 
                     Rectangle rect = new Rectangle(xsize / 2 + pos.X - starsize, ysize / 2 + pos.Y - starsize, 2 * starsize, 2 * starsize);
-                    pg.FillEllipse(new SolidBrush(Color.Red), rect);
+                    using (SolidBrush b = new SolidBrush(Color.Red))
+                        pg.FillEllipse(b, rect);
                 }
 
                 Rectangle rect2 = new Rectangle(xsize / 2 + posref.X - starsize, ysize / 2 + posref.Y - starsize, 2 * starsize, 2 * starsize);
-                pg.FillEllipse(new SolidBrush(Color.Yellow), rect2);
+                using (SolidBrush b = new SolidBrush(Color.Yellow))
+                    pg.FillEllipse(b, rect2);
             }
         }
 
@@ -142,7 +147,8 @@ namespace wsprlinux
                     if (info.multicolor || drawedfields.Contains(pos.X + pos.Y * 10000) == false)
                     {
                         // Feld
-                        pg.FillRectangle(new SolidBrush(Color.FromArgb(128, Color.Red)), xsize / 2 + pos.X + 1, ysize / 2 + pos2.Y + 1, (pos2.X - pos.X) - 1, (pos.Y - pos2.Y) - 1);
+                        using (SolidBrush b = new SolidBrush(Color.FromArgb(128, Color.Red)))
+                            pg.FillRectangle(b, xsize / 2 + pos.X + 1, ysize / 2 + pos2.Y + 1, (pos2.X - pos.X) - 1, (pos.Y - pos2.Y) - 1);
                         drawedfields.Add(pos.X + pos.Y * 10000);
                     }
                 }
@@ -176,7 +182,8 @@ namespace wsprlinux
                     if (info.multicolor || drawedfields.Contains(pos.X + pos.Y * 10000) == false)
                     {
                         // Feld
-                        pg.FillRectangle(new SolidBrush(Color.FromArgb(128, Color.Red)), xsize / 2 + pos.X, ysize / 2 + pos2.Y, (pos2.X - pos.X), (pos.Y - pos2.Y));
+                        using (SolidBrush b = new SolidBrush(Color.FromArgb(128, Color.Red)))
+                            pg.FillRectangle(b, xsize / 2 + pos.X, ysize / 2 + pos2.Y, (pos2.X - pos.X), (pos.Y - pos2.Y));
                         drawedfields.Add(pos.X + pos.Y * 10000);
                     }
                 }

@@ -580,7 +580,7 @@ namespace wsprlinux
                               "rptr_qthloc VARCHAR(6) DEFAULT \"JJ00AA\",\r\n" +
                               "distance INT UNSIGNED DEFAULT 0,\r\n" +
                               "band INT DEFAULT 0,\r\n" +
-                              "PRIMARY KEY(datetime,callsign,reporter)\r\n" +
+                              "PRIMARY KEY(datetime,callsign,qrg,reporter)\r\n" +
                               ")", conn);
                     MySqlExec("ALTER TABLE SPOTS ADD INDEX (datetime);", conn);
                     MySqlExec("ALTER TABLE SPOTS ADD INDEX (callsign);", conn);
@@ -943,9 +943,11 @@ namespace wsprlinux
                     string script = info.hopscript.Trim();
                     if (script.Length == 0)
                         return;
-                    // The script must contain a space between the program and its arguments.
-                    // Without one, pos is -1, Substring throws, and the error branch logs it.
+                    // A space separates the program from its arguments; without one, all is the
+                    // program.
                     int pos = script.IndexOf(' ');
+                    if (pos < 0)
+                        pos = script.Length;
                     string command = script.Substring(0, pos).Trim();
                     string para = script.Substring(pos).Trim();
                     // " T 1" or " T 0" is added after the user's arguments to select transmit on
@@ -1069,11 +1071,13 @@ namespace wsprlinux
             while (info.RunThread)
             {
                 // call is set by showCall on another thread. This loop polls it once a second, and
-                // " " marks it as done.
+                // " " marks it as done; a call set during the lookup is kept for the next pass.
                 if (call.Length > 2)
                 {
+                    string c = call;
                     nopic = !getQrzComData();
-                    call = " ";
+                    if (call == c)
+                        call = " ";
                 }
                 Thread.Sleep(1000);
             }
