@@ -344,16 +344,11 @@ namespace wsprlinux
 
                 // Except gives each station's list of entries that the other station lacks. It
                 // also drops duplicates, so each list shrinks to distinct callsigns only.
-                List<string> diffList_rxmyur = ((List<string>)l_to_myrxcalls).Except<string>(l_to_urrxcalls).ToList();
-                List<string> diffList_rxurmy = ((List<string>)l_to_urrxcalls).Except<string>(l_to_myrxcalls).ToList();
-                to_myrxcalls = diffList_rxmyur;
-                to_urrxcalls = diffList_rxurmy;
+                to_myrxcalls = l_to_myrxcalls.Except(l_to_urrxcalls).ToList();
+                to_urrxcalls = l_to_urrxcalls.Except(l_to_myrxcalls).ToList();
 
-                List<string> diffList_txmyur = ((List<string>)l_to_mytxcalls).Except<string>(l_to_urtxcalls).ToList();
-                List<string> diffList_txurmy = ((List<string>)l_to_urtxcalls).Except<string>(l_to_mytxcalls).ToList();
-
-                to_mytxcalls = diffList_txmyur;
-                to_urtxcalls = diffList_txurmy;
+                to_mytxcalls = l_to_mytxcalls.Except(l_to_urtxcalls).ToList();
+                to_urtxcalls = l_to_urtxcalls.Except(l_to_mytxcalls).ToList();
 
             }
 
@@ -458,9 +453,9 @@ namespace wsprlinux
                     }
                     return value;
                 }
-            } catch (Exception anz) 
+            } catch (Exception ex) 
             {
-                Console.WriteLine(anz.ToString());
+                Console.WriteLine(ex.ToString());
             }
             return 0;
         }
@@ -498,9 +493,9 @@ namespace wsprlinux
                     }
                     return value;
                 }
-            } catch (Exception value) 
+            } catch (Exception ex) 
             {
-                Console.WriteLine(value.ToString());
+                Console.WriteLine(ex.ToString());
             }
             return 0;
         }
@@ -531,9 +526,9 @@ namespace wsprlinux
                     // group by picked.
                     return (from r in dt_tmp.AsEnumerable() select r[0].ToString().PadRight(12) + info.datum(r[1].ToString()).Substring(5)).ToList();
                 }
-            } catch (Exception dt_tmp) 
+            } catch (Exception ex) 
             {
-                Console.WriteLine(dt_tmp.ToString());
+                Console.WriteLine(ex.ToString());
             }
             return null;
         }
@@ -565,9 +560,9 @@ namespace wsprlinux
                 {
                     return (from r in dt_tmp.AsEnumerable()select r[0].ToString()).ToList();
                 }
-            } catch (Exception dt_tmp) 
+            } catch (Exception ex) 
             {
-                Console.WriteLine(dt_tmp.ToString());
+                Console.WriteLine(ex.ToString());
             }
             return null;
         }
@@ -697,7 +692,7 @@ namespace wsprlinux
             // The frequency is divided by 10^6 and shown with six decimals, for example 14097100
             // becomes 14.097100. The call is padded to 10, the SNR to 5, the frequency to 12 and
             // the distance to 9.
-            return c.PadRight(10) + snr.ToString().PadLeft(5) + ("" + (qrg / 1000000).ToString("0.000000") + "").PadLeft(12) + dist.PadLeft(9);
+            return c.PadRight(10) + snr.ToString().PadLeft(5) + (qrg / 1000000).ToString("0.000000").PadLeft(12) + dist.PadLeft(9);
         }
 
         private string makeFullLine(long d, string left, string right, int snrl, int snrr) 
