@@ -228,15 +228,15 @@ namespace wsprlinux
             {
                 // get the first and last datetimes from our local database
                 // to show a meaningful GUI
-                foreach (DataRow time2row in time1.Rows)
+                foreach (DataRow time1row in time1.Rows)
                 {
-                    info.db_firsttime = Convert.ToInt64(time2row[0].ToString());
+                    info.db_firsttime = Convert.ToInt64(time1row[0].ToString());
                     break;
                 }
 
-                foreach (DataRow time1row in time2.Rows)
+                foreach (DataRow time2row in time2.Rows)
                 {
-                    info.db_lasttime = Convert.ToInt64(time1row[0].ToString());
+                    info.db_lasttime = Convert.ToInt64(time2row[0].ToString());
                     break;
                 }
             }
@@ -682,15 +682,15 @@ namespace wsprlinux
             {
                 // get the first and last datetimes from our local database
                 // to show a meaningful GUI
-                foreach (DataRow time2row in time1.Rows)
+                foreach (DataRow time1row in time1.Rows)
                 {
-                    info.db_firsttime = Convert.ToInt64(time2row[0].ToString());
+                    info.db_firsttime = Convert.ToInt64(time1row[0].ToString());
                     break;
                 }
 
-                foreach (DataRow time1row in time2.Rows)
+                foreach (DataRow time2row in time2.Rows)
                 {
-                    info.db_lasttime = Convert.ToInt64(time1row[0].ToString());
+                    info.db_lasttime = Convert.ToInt64(time2row[0].ToString());
                     break;
                 }
             }
