@@ -1085,9 +1085,9 @@ namespace wsprlinux
 
         private bool getQrzComData()
         {
-            // Error is true when the page and picture were both fetched. Despite its name, it is
-            // false on any failure or when no picture is found.
-            bool Error = true;
+            // ok is true when the page and picture were both fetched. It is false on any failure
+            // or when no picture is found.
+            bool ok = true;
             string incstr = "";
             string URLstr = "http://www.qrz.com/db/" + call;
             piccall = call;
@@ -1108,7 +1108,7 @@ namespace wsprlinux
                     }
                 }
             }
-            catch (Exception) { Error = false; }
+            catch (Exception) { ok = false; }
             string findstr = "<meta property=\"og:image\" content=\"";
             int pos = incstr.IndexOf(findstr);
             // pos > 0, not >= 0, so a match at the very start of the page is treated as not found.
@@ -1147,12 +1147,12 @@ namespace wsprlinux
                             savePIC(piccall,buf,buflen);
                         }
                     }
-                    catch (Exception) { Error = false; }
+                    catch (Exception) { ok = false; }
                 }
             }
-            else Error = false;
+            else ok = false;
 
-            return Error;
+            return ok;
         }
 
 
