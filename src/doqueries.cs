@@ -195,16 +195,16 @@ namespace wsprlinux
             DateTime to = n;
 
             // Slot 2 holds the current month from the 1st at 00:00 UTC until now.
-            info.myRXspots[2] = this.get_anzahl(info.mycall, from, to, "reporter", "*");
+            info.myRXspots[2] = this.get_anzahl(info.callsign, from, to, "reporter", "*");
             info.urRXspots[2] = this.get_anzahl(info.friendcallsign, from, to, "reporter", "*");
-            info.myTXspots[2] = this.get_anzahl(info.mycall, from, to, "callsign", "*");
+            info.myTXspots[2] = this.get_anzahl(info.callsign, from, to, "callsign", "*");
             info.urTXspots[2] = this.get_anzahl(info.friendcallsign, from, to, "callsign", "*");
             
-            info.myRXcallsNum[2] = this.get_anzahl(info.mycall, from, to, "reporter","DISTINCT callsign");
+            info.myRXcallsNum[2] = this.get_anzahl(info.callsign, from, to, "reporter","DISTINCT callsign");
             info.urRXcallsNum[2] = this.get_anzahl(info.friendcallsign, from, to, "reporter","DISTINCT callsign");
-            info.myTXcallsNum[2] = this.get_anzahl(info.mycall, from, to, "callsign","DISTINCT reporter");
+            info.myTXcallsNum[2] = this.get_anzahl(info.callsign, from, to, "callsign","DISTINCT reporter");
             info.urTXcallsNum[2] = this.get_anzahl(info.friendcallsign, from, to, "callsign","DISTINCT reporter");
-            info.myTXmaxdist[2] = this.get_maxdist(from, to, info.mycall, "callsign");
+            info.myTXmaxdist[2] = this.get_maxdist(from, to, info.callsign, "callsign");
             info.urTXmaxdist[2] = this.get_maxdist(from, to, info.friendcallsign,"callsign");
 
             info.spotsactmonth_ready = true;
@@ -244,11 +244,11 @@ namespace wsprlinux
                 // twelve months and 10 and up for the bands.
                 idx = idx - 2008 + 30;
             }
-            info.myRXspots[idx] = this.get_anzahl(info.mycall, from, to, "reporter", "*", band, alltimes);
-            info.myTXspots[idx] = this.get_anzahl(info.mycall, from, to, "callsign", "*", band, alltimes);
-            info.myRXcallsNum[idx] = this.get_anzahl(info.mycall, from, to, "reporter", "DISTINCT callsign", band, alltimes);
-            info.myTXcallsNum[idx] = this.get_anzahl(info.mycall, from, to, "callsign", "DISTINCT reporter", band, alltimes);
-            info.myTXmaxdist[idx] = this.get_maxdist(from, to, info.mycall, "callsign", band, alltimes);
+            info.myRXspots[idx] = this.get_anzahl(info.callsign, from, to, "reporter", "*", band, alltimes);
+            info.myTXspots[idx] = this.get_anzahl(info.callsign, from, to, "callsign", "*", band, alltimes);
+            info.myRXcallsNum[idx] = this.get_anzahl(info.callsign, from, to, "reporter", "DISTINCT callsign", band, alltimes);
+            info.myTXcallsNum[idx] = this.get_anzahl(info.callsign, from, to, "callsign", "DISTINCT reporter", band, alltimes);
+            info.myTXmaxdist[idx] = this.get_maxdist(from, to, info.callsign, "callsign", band, alltimes);
         }
 
         private void calc_perband() 
@@ -278,7 +278,7 @@ namespace wsprlinux
         {
             // all with selected band
             string qrg = info.makeSpotFreq(info.spotband.Trim());
-            DataTable RXqth = SpotStore.ReadDataTable("select distinct rptr_qthloc from SPOTS where callsign=\"" + sqlvalue(info.mycall) + "\" " + qrg);
+            DataTable RXqth = SpotStore.ReadDataTable("select distinct rptr_qthloc from SPOTS where callsign=\"" + sqlvalue(info.callsign) + "\" " + qrg);
 
             if (RXqth != null) 
             {
@@ -292,22 +292,22 @@ namespace wsprlinux
         private void calculate(DateTime from, DateTime to, string mode) 
         {
             
-            int myRXnum = this.get_anzahl(info.mycall, from, to, "reporter", "*");
+            int myRXnum = this.get_anzahl(info.callsign, from, to, "reporter", "*");
             int urRXnum = this.get_anzahl(info.friendcallsign, from, to, "reporter", "*");
-            int myTXnum = this.get_anzahl(info.mycall, from, to, "callsign", "*");
+            int myTXnum = this.get_anzahl(info.callsign, from, to, "callsign", "*");
             int urTXnum = this.get_anzahl(info.friendcallsign, from, to, "callsign", "*");
-            int myRXnum_calls = this.get_anzahl(info.mycall, from, to, "reporter", "DISTINCT callsign");
+            int myRXnum_calls = this.get_anzahl(info.callsign, from, to, "reporter", "DISTINCT callsign");
             int urRXnum_calls = this.get_anzahl(info.friendcallsign, from, to, "reporter", "DISTINCT callsign");
-            int myTXnum_calls = this.get_anzahl(info.mycall, from, to, "callsign", "DISTINCT reporter");
+            int myTXnum_calls = this.get_anzahl(info.callsign, from, to, "callsign", "DISTINCT reporter");
             int urTXnum_calls = this.get_anzahl(info.friendcallsign, from, to, "callsign", "DISTINCT reporter");
 
-            int myRXdist = this.get_maxdist(from, to, info.mycall, "reporter");
-            int myTXdist = this.get_maxdist(from, to, info.mycall, "callsign");
+            int myRXdist = this.get_maxdist(from, to, info.callsign, "reporter");
+            int myTXdist = this.get_maxdist(from, to, info.callsign, "callsign");
             int urRXdist= this.get_maxdist(from, to, info.friendcallsign, "reporter");
             int urTXdist = this.get_maxdist(from, to, info.friendcallsign, "callsign");
 
-            List<string> to_myrxcalls = this.get_calls(from, to, info.mycall, "reporter"); // my received calls
-            List<string> to_mytxcalls = this.get_calls(from, to, info.mycall, "callsign"); // my transmitted calls
+            List<string> to_myrxcalls = this.get_calls(from, to, info.callsign, "reporter"); // my received calls
+            List<string> to_mytxcalls = this.get_calls(from, to, info.callsign, "callsign"); // my transmitted calls
             List<string> to_urrxcalls = this.get_calls(from, to, info.friendcallsign, "reporter"); // friend's received calls
             List<string> to_urtxcalls = this.get_calls(from, to, info.friendcallsign, "callsign"); // friend's transmitted calls
 
@@ -352,8 +352,8 @@ namespace wsprlinux
 
             }
 
-            List<string> to_myrxqthlocs = this.get_qthlocs(from, to, info.mycall, "reporter"); // my received qth
-            List<string> to_mytxqthlocs = this.get_qthlocs(from, to, info.mycall, "callsign"); // my transmitted qth
+            List<string> to_myrxqthlocs = this.get_qthlocs(from, to, info.callsign, "reporter"); // my received qth
+            List<string> to_mytxqthlocs = this.get_qthlocs(from, to, info.callsign, "callsign"); // my transmitted qth
             List<string> to_urrxqthlocs = this.get_qthlocs(from, to, info.friendcallsign, "reporter"); // friend's received qth
             List<string> to_urtxqthlocs = this.get_qthlocs(from, to, info.friendcallsign, "callsign"); // friend's transmitted qth
             
@@ -400,8 +400,8 @@ namespace wsprlinux
             if (to_urtxqthlocs != null)
                 info.urTXqthlocs[anz] = to_urtxqthlocs;
 
-            info.setRXlist(anz, this.get_spots(from, to, info.mycall, info.friendcallsign, "reporter"));
-            info.setTXlist(anz, this.get_spots(from, to, info.mycall, info.friendcallsign, "callsign"));
+            info.setRXlist(anz, this.get_spots(from, to, info.callsign, info.friendcallsign, "reporter"));
+            info.setTXlist(anz, this.get_spots(from, to, info.callsign, info.friendcallsign, "callsign"));
             
             
         }

@@ -23,8 +23,6 @@ namespace wsprlinux
 
         // settings
         public static string callsign = "";
-        // doqueries and ranking name the own call so
-        public static string mycall { get { return callsign; } set { callsign = value; } }
         public static string friendcallsign1 = "", friendcallsign2 = "", friendcallsign3 = "";
         public static string friendcallsign = "";
         public static string mylocator = "";

@@ -301,7 +301,7 @@ namespace wsprlinux
         // the figures, lists and side-by-side lines of the viewed slot
         private void showFigures()
         {
-            string f = "".PadRight(12) + info.mycall.PadLeft(10) + info.friendcallsign.PadLeft(10) + "\n";
+            string f = "".PadRight(12) + info.callsign.PadLeft(10) + info.friendcallsign.PadLeft(10) + "\n";
             f += figline("RX spots", info.myRXspots, info.urRXspots, slot);
             f += figline("TX spots", info.myTXspots, info.urTXspots, slot);
             f += figline("RX calls", info.myRXcallsNum, info.urRXcallsNum, slot);

@@ -121,7 +121,7 @@ namespace wsprlinux
         }
 
         /// <summary>
-        /// Compares two-way spots of info.mycall and info.friendcallsign for the band in
+        /// Compares two-way spots of info.callsign and info.friendcallsign for the band in
         /// info.ranktrack. The result goes to ranktext, then ranktextready is set.
         /// </summary>
         private void DiffRank()
@@ -213,8 +213,8 @@ namespace wsprlinux
             band_insertstr = info.makeSpotFreq(band_insertstr);
 
             //------------------ make comparision lists ---------------------
-            dtAllTXwithLOC = SpotStore.ReadDataTable("select callsign,qthloc FROM SPOTS where reporter LIKE \"" + sqlquote(info.mycall) + "%\" AND datetime > \"" + thismonth + "\" AND datetime < \"" + nowday + "\" " + band_insertstr + " GROUP BY callsign,qthloc");
-            dtAllRXwithLOC = SpotStore.ReadDataTable("select reporter,rptr_qthloc FROM SPOTS where callsign LIKE \"" + sqlquote(info.mycall) + "%\" AND datetime > \"" + thismonth + "\" AND datetime < \"" + nowday + "\" " + band_insertstr + " GROUP by reporter,rptr_qthloc");
+            dtAllTXwithLOC = SpotStore.ReadDataTable("select callsign,qthloc FROM SPOTS where reporter LIKE \"" + sqlquote(info.callsign) + "%\" AND datetime > \"" + thismonth + "\" AND datetime < \"" + nowday + "\" " + band_insertstr + " GROUP BY callsign,qthloc");
+            dtAllRXwithLOC = SpotStore.ReadDataTable("select reporter,rptr_qthloc FROM SPOTS where callsign LIKE \"" + sqlquote(info.callsign) + "%\" AND datetime > \"" + thismonth + "\" AND datetime < \"" + nowday + "\" " + band_insertstr + " GROUP by reporter,rptr_qthloc");
             dtAllMateTXwithLOC = SpotStore.ReadDataTable("select callsign,qthloc FROM SPOTS where reporter LIKE \"" + sqlquote(info.friendcallsign) + "%\" AND datetime > \"" + thismonth + "\" AND datetime < \"" + nowday + "\" " + band_insertstr + " GROUP BY callsign,qthloc");
             dtAllMateRXwithLOC = SpotStore.ReadDataTable("select reporter,rptr_qthloc FROM SPOTS where callsign LIKE \"" + sqlquote(info.friendcallsign) + "%\" AND datetime > \"" + thismonth + "\" AND datetime < \"" + nowday + "\" " + band_insertstr + " GROUP by reporter,rptr_qthloc");
 
@@ -265,7 +265,7 @@ namespace wsprlinux
             }
             for (int i = 0; i < rxwithLOCmy.Count; i++)
             {
-                rxwithLOCmy[i] = cleancall(rxwithLOCmy[i], info.mycall, txwithLOCmy);
+                rxwithLOCmy[i] = cleancall(rxwithLOCmy[i], info.callsign, txwithLOCmy);
             }
 
             // clean all that callsign things
@@ -408,7 +408,7 @@ namespace wsprlinux
             // rankmode selects MY, UR or DIFF. Any other value leaves ranktext empty.
             if (info.rankmode == "MY")
             {
-                thisState = " 2way Spots: " + info.mycall + "\r\n";
+                thisState = " 2way Spots: " + info.callsign + "\r\n";
                 thisState += ds + "\r\n";
                 thisState += "QRG: " + rb;
                 // 70 and 23 are centimetre bands, all others metres.
@@ -468,7 +468,7 @@ namespace wsprlinux
             }
             if (info.rankmode == "DIFF")
             {
-                thisState = "Missing 2way Spots\r\n" + info.mycall + " vs. " + info.friendcallsign + "\r\n";
+                thisState = "Missing 2way Spots\r\n" + info.callsign + " vs. " + info.friendcallsign + "\r\n";
                 thisState += ds + "\r\n";
                 thisState += "QRG: " + rb;
                 if (rb == "70" || rb == "23")
@@ -479,7 +479,7 @@ namespace wsprlinux
                 {
                     thisState += " m\r\n\r\n";
                 }
-                thisState += info.mycall + " (" + mymatchescleaned.Count + ") missing:\r\n\r\n";
+                thisState += info.callsign + " (" + mymatchescleaned.Count + ") missing:\r\n\r\n";
                 if (difffriendmatches.Count > 0)
                 {
                     foreach (string s in difffriendmatches)
@@ -543,7 +543,7 @@ namespace wsprlinux
             loq = split[1];
             int ind = 0; // index of delimiters
             // if my call or friends call is in the call list dont cut..slashes/minus..can be portable
-            if (callqthloc.Contains(info.mycall) || callqthloc.Contains(info.friendcallsign))
+            if (callqthloc.Contains(info.callsign) || callqthloc.Contains(info.friendcallsign))
             {
                 // For my or the friend's call, any '-' cuts, not only "-p".
                 ind = call.IndexOf('/');
