@@ -113,8 +113,7 @@ namespace wsprlinux
         {
             try
             {
-                LatLong P = new LatLong();
-                P = LocatorToLatLong(locator);
+                LatLong P = LocatorToLatLong(locator);
                 slat = P.Lat.ToString("0.00");
                 slong = P.Long.ToString("0.00");
                 // Comma becomes dot so the output uses '.' whatever the current culture.
