@@ -58,27 +58,27 @@ namespace wsprlinux
 
 
             // Locator Names
-            int posich = 65;
+            int latchar = 65;
             // A name is drawn below its line, inside the row that ends there, so the line at -80
             // names row 'A' (-90 to -80).
             for (int breit = -80; breit < 90; breit += 10)
             {
-                int poslich = 65;
+                int longchar = 65;
                 for (int laeng = -180; laeng < 180; laeng += 20)
                 {
                     Point pos = info.LLToXY(laeng, breit, mapref.center_long, mapref.center_lat, mapref.zoom);
                     if (pos.X > -(xsize / 2) && pos.X < xsize / 2 && pos.Y > -(ysize / 2) && pos.Y < ysize / 2)
                     {
-                        string locname = ((char)poslich).ToString() + ((char)posich).ToString();
+                        string locname = ((char)longchar).ToString() + ((char)latchar).ToString();
                         using (Font f = new Font("Arial", 8 + mapref.zoom * 3))
                         using (SolidBrush b = new SolidBrush(Color.FromArgb(100, Color.White)))
                             pg.DrawString(locname, f, b, xsize / 2 + pos.X, ysize / 2 + pos.Y);
                     }
                     // Counters advance whether a cell is drawn or not, so letters stay tied to
                     // position.
-                    poslich++;
+                    longchar++;
                 }
-                posich++;
+                latchar++;
             }
         }
 
