@@ -357,51 +357,51 @@ namespace wsprlinux
             List<string> to_urrxqthlocs = this.get_qthlocs(from, to, info.friendcallsign, "reporter"); // friend's received qth
             List<string> to_urtxqthlocs = this.get_qthlocs(from, to, info.friendcallsign, "callsign"); // friend's transmitted qth
             
-            int anz = 0;
+            int slot = 0;
             // Slot 0 holds the until-now result and slot 1 holds the user span. All other modes
             // write to slot 1.
             if (mode == "UNTILNOW")
             {
-                anz = 0;
+                slot = 0;
             } else 
             {
-                anz = 1;
+                slot = 1;
             }
-            info.myRXspots[anz] = myRXnum;
-            info.urRXspots[anz] = urRXnum;
-            info.myTXspots[anz] = myTXnum;
-            info.urTXspots[anz] = urTXnum;
-            info.myRXcallsNum[anz] = myRXnum_calls;
-            info.urRXcallsNum[anz] = urRXnum_calls;
-            info.myTXcallsNum[anz] = myTXnum_calls;
-            info.urTXcallsNum[anz] = urTXnum_calls;
-            info.myRXmaxdist[anz] = myRXdist;
-            info.myTXmaxdist[anz] = myTXdist;
-            info.urRXmaxdist[anz] = urRXdist;
-            info.urTXmaxdist[anz] = urTXdist;
+            info.myRXspots[slot] = myRXnum;
+            info.urRXspots[slot] = urRXnum;
+            info.myTXspots[slot] = myTXnum;
+            info.urTXspots[slot] = urTXnum;
+            info.myRXcallsNum[slot] = myRXnum_calls;
+            info.urRXcallsNum[slot] = urRXnum_calls;
+            info.myTXcallsNum[slot] = myTXnum_calls;
+            info.urTXcallsNum[slot] = urTXnum_calls;
+            info.myRXmaxdist[slot] = myRXdist;
+            info.myTXmaxdist[slot] = myTXdist;
+            info.urRXmaxdist[slot] = urRXdist;
+            info.urTXmaxdist[slot] = urTXdist;
 
             // A null list comes from a failed query or a stopped thread. In that case the previous
             // list in the slot is kept and not cleared.
             if (to_myrxcalls != null)
-                info.myRXcalls[anz] = to_myrxcalls;
+                info.myRXcalls[slot] = to_myrxcalls;
             if (to_mytxcalls != null)
-                info.myTXcalls[anz] = to_mytxcalls;
+                info.myTXcalls[slot] = to_mytxcalls;
             if (to_urrxcalls != null)
-                info.urRXcalls[anz] = to_urrxcalls;
+                info.urRXcalls[slot] = to_urrxcalls;
             if (to_urtxcalls != null)
-                info.urTXcalls[anz] = to_urtxcalls;
+                info.urTXcalls[slot] = to_urtxcalls;
 
             if (to_myrxqthlocs != null)
-                info.myRXqthlocs[anz] = to_myrxqthlocs;
+                info.myRXqthlocs[slot] = to_myrxqthlocs;
             if (to_mytxqthlocs != null)
-                info.myTXqthlocs[anz] = to_mytxqthlocs;
+                info.myTXqthlocs[slot] = to_mytxqthlocs;
             if (to_urrxqthlocs != null)
-                info.urRXqthlocs[anz] = to_urrxqthlocs;
+                info.urRXqthlocs[slot] = to_urrxqthlocs;
             if (to_urtxqthlocs != null)
-                info.urTXqthlocs[anz] = to_urtxqthlocs;
+                info.urTXqthlocs[slot] = to_urtxqthlocs;
 
-            info.setRXlist(anz, this.get_spots(from, to, info.callsign, info.friendcallsign, "reporter"));
-            info.setTXlist(anz, this.get_spots(from, to, info.callsign, info.friendcallsign, "callsign"));
+            info.setRXlist(slot, this.get_spots(from, to, info.callsign, info.friendcallsign, "reporter"));
+            info.setTXlist(slot, this.get_spots(from, to, info.callsign, info.friendcallsign, "callsign"));
             
             
         }
